@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+
+namespace AvrIspFwUpdate
+{
+	static class Program
+	{
+		/// <summary>The main entry point for the application.</summary>
+		[STAThread]
+		static void Main()
+		{
+			// Both calls must come before the first window is created, so before Run.
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.Run(new UpdateDialog());
+		}
+	}
+}
