@@ -245,8 +245,8 @@ namespace AvrIspFwUpdate
 		}
 
 		/// <summary>
-		/// This runs on a serial-port thread, so controls are touched only through Invoke. Each
-		/// call reads a single byte.
+		/// This runs on a serial-port thread, so controls and the timer are touched only through
+		/// Invoke, on the form, whose handle exists. Each call reads a single byte.
 		/// </summary>
 		private void serialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
 		{
@@ -260,13 +260,12 @@ namespace AvrIspFwUpdate
 						// While idle, each 'C' from the device keeps the label shown for another
 						// interval.
 						if (serialPort.ReadByte() != 'C')
-							labelTargetFound.Invoke((EventHandler)delegate { labelTargetFound.Visible = false; });
+							this.Invoke((EventHandler)delegate { labelTargetFound.Visible = false; });
 						else
 						{
-							timerTimeout.Stop();
-							timerTimeout.Start();
+							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 
-							labelTargetFound.Invoke((EventHandler)delegate { labelTargetFound.Visible = true; });
+							this.Invoke((EventHandler)delegate { labelTargetFound.Visible = true; });
 						}
 						break;
 					}
@@ -275,12 +274,11 @@ namespace AvrIspFwUpdate
 					{
 						if (serialPort.ReadByte() == 'C')
 						{
-							timerTimeout.Stop();
-							timerTimeout.Start();
+							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 
 							CState = XmStatus.Active;
 
-							labelTargetFound.Invoke((EventHandler)delegate { labelTargetFound.Visible = true; });
+							this.Invoke((EventHandler)delegate { labelTargetFound.Visible = true; });
 							XmSendChunk(CurrentChunk.Value);
 
 							progressBar.Invoke((EventHandler)delegate { progressBar.Value += 1; });
@@ -294,8 +292,7 @@ namespace AvrIspFwUpdate
 						int b = serialPort.ReadByte();
 						if (b == XmACK)
 						{
-							timerTimeout.Stop();
-							timerTimeout.Start();
+							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 
 							// Only ACK advances; after NACK CurrentChunk is unchanged, so the same
 							// chunk goes out again.
@@ -304,8 +301,7 @@ namespace AvrIspFwUpdate
 						}
 						else if (b == XmNACK)
 						{
-							timerTimeout.Stop();
-							timerTimeout.Start();
+							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 						}
 
 
@@ -356,8 +352,7 @@ namespace AvrIspFwUpdate
 						else if (b == XmNACK)
 						{
 							// A NACK to EOT sends EOT again.
-							timerTimeout.Stop();
-							timerTimeout.Start();
+							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 
 							byte[] d = new byte[1];
 							d[0] = XmEOT;
