@@ -97,16 +97,6 @@ namespace AvrIspFwUpdate
 			buf[1] = XmSequenceNumber;
 			buf[2] = (byte)(~XmSequenceNumber);
 
-			// The sequence number wraps from 255 to 0.
-			if (XmSequenceNumber == 255)
-			{
-				XmSequenceNumber = 0;
-			}
-			else
-			{
-				XmSequenceNumber++;
-			}
-
 			data.CopyTo(buf, 3);
 
 			UInt16 crc = 0;
@@ -294,9 +284,20 @@ namespace AvrIspFwUpdate
 						{
 							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 
-							// Only ACK advances; after NACK CurrentChunk is unchanged, so the same
-							// chunk goes out again.
+							// Only ACK advances; after NACK CurrentChunk and its sequence number are
+							// unchanged, so the same packet goes out again.
 							CurrentChunk = CurrentChunk.Next;
+
+							// The sequence number wraps from 255 to 0.
+							if (XmSequenceNumber == 255)
+							{
+								XmSequenceNumber = 0;
+							}
+							else
+							{
+								XmSequenceNumber++;
+							}
+
 							progressBar.Invoke((EventHandler)delegate { progressBar.Value += 1; });
 						}
 						else if (b == XmNACK)
