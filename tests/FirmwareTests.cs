@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using AvrIspFwUpdate.Stubs;
 using Xunit;
@@ -12,18 +11,6 @@ namespace AvrIspFwUpdate.Tests
 	/// </summary>
 	public class FirmwareTests
 	{
-		private static byte[] Upload(Harness program, Device device, int firmwareIndex)
-		{
-			byte[] received = null;
-			Thread receiver = new Thread(() => received = device.ReceiveImage());
-			receiver.Start();
-
-			program.Update(firmwareIndex);
-			Assert.StartsWith("Firmware image sent.", Harness.CloseBox("Finished"));
-			Assert.True(receiver.Join(5000));
-			return received;
-		}
-
 		[Fact]
 		public void EachBuiltInEntrySendsTheFileOfItsName()
 		{
@@ -36,7 +23,7 @@ namespace AvrIspFwUpdate.Tests
 				program.ChoosePort(pair.PortName);
 				Device device = new Device(pair.DeviceEnd);
 				for (int i = 0; i < names.Length; i++)
-					Assert.Equal(images[i], Upload(program, device, i));
+					Assert.Equal(images[i], program.Upload(device, i));
 			}
 		}
 
@@ -63,7 +50,7 @@ namespace AvrIspFwUpdate.Tests
 				Assert.Equal(custom, program.On(() => entries.Items[8]));
 				Assert.Equal("Add Custom Firmware Image...", program.On(() => entries.Items[9]));
 				program.ChoosePort(pair.PortName);
-				Assert.Equal(image, Upload(program, new Device(pair.DeviceEnd), 8));
+				Assert.Equal(image, program.Upload(new Device(pair.DeviceEnd), 8));
 
 				program.Dialog.BeginInvoke((MethodInvoker)delegate { entries.SelectedIndex = 9; });
 				files = Harness.FindForm(f => f.AcceptButton != null && !(f is UpdateDialog), "the file dialog");

@@ -182,6 +182,21 @@ namespace AvrIspFwUpdate.Tests
 			return image;
 		}
 
+		/// <summary>
+		/// Presses Update with that firmware entry and returns the image the device received.
+		/// </summary>
+		public byte[] Upload(Device device, int firmwareIndex, int timeout = 10000)
+		{
+			byte[] received = null;
+			Thread receiver = new Thread(() => received = device.ReceiveImage());
+			receiver.Start();
+
+			Update(firmwareIndex);
+			Assert.StartsWith("Firmware image sent.", CloseBox("Finished", timeout));
+			Assert.True(receiver.Join(5000));
+			return received;
+		}
+
 		public void Dispose()
 		{
 			if (UiThread.IsAlive)

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using AvrIspFwUpdate.Stubs;
 using Xunit;
@@ -39,15 +38,7 @@ namespace AvrIspFwUpdate.Tests
 				// More than 255 chunks, so the sequence number wraps.
 				byte[] image = program.WriteImage("avr-isp500-iso.img", 300);
 				program.ChoosePort(pair.PortName);
-				Device device = new Device(pair.DeviceEnd);
-				byte[] received = null;
-				Thread receiver = new Thread(() => received = device.ReceiveImage());
-				receiver.Start();
-
-				program.Update(0);
-				Assert.StartsWith("Firmware image sent.", Harness.CloseBox("Finished", 60000));
-				Assert.True(receiver.Join(5000));
-				Assert.Equal(image, received);
+				Assert.Equal(image, program.Upload(new Device(pair.DeviceEnd), 0, 60000));
 				Assert.True(program.ControlsEnabled);
 				Assert.Null(program.OpenPort);
 			}
