@@ -46,7 +46,9 @@ namespace AvrIspFwUpdate.Tests
 					files.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = custom;
 					((Button)files.AcceptButton).PerformClick();
 				});
-				Harness.WaitFor(() => program.On(() => entries.SelectedIndex) == 8, "the chosen file to be selected");
+				// The custom entry is index 8 too until the chosen file goes in before it.
+				Harness.WaitFor(() => program.On(() => entries.Items.Count) == 10, "the chosen file to go in");
+				Assert.Equal(8, program.On(() => entries.SelectedIndex));
 				Assert.Equal(custom, program.On(() => entries.Items[8]));
 				Assert.Equal("Add Custom Firmware Image...", program.On(() => entries.Items[9]));
 				program.ChoosePort(pair.PortName);
