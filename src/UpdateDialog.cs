@@ -304,7 +304,11 @@ namespace AvrIspFwUpdate
 						{
 							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 						}
-
+						else
+						{
+							// Any other byte, such as a buffered 'C', answers no packet: nothing is sent.
+							break;
+						}
 
 						// After the last chunk is acknowledged, EOT ends the transfer and the
 						// device must ACK it.

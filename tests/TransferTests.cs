@@ -62,6 +62,10 @@ namespace AvrIspFwUpdate.Tests
 				Assert.Equal(new byte[] { 1, 1, 254 }, first.Take(3));
 				Assert.Equal(image.Take(128), first.Skip(3).Take(128));
 
+				// A start character that was still on its way is no answer: nothing is sent.
+				line.Send((byte)'C');
+				Assert.Equal(-1, line.Read(1000));
+
 				line.Send(NACK);
 				Assert.Equal(first, ReadPacket(line));
 				Assert.Equal(2, program.On(() => progress.Value));
