@@ -423,9 +423,9 @@ namespace AvrIspFwUpdate
 				Byte[] chunk = new Byte[128];
 				chunkLen = fwFile.Read(chunk, 0, 128);
 
-				// The file length must be a multiple of 128; a partial final chunk rejects the
-				// whole image.
-				if ((0 != chunkLen) && (128 != chunkLen))
+				// The file length must be a nonzero multiple of 128; an empty file or a partial
+				// final chunk rejects the whole image.
+				if (((0 != chunkLen) || (0 == img.Count)) && (128 != chunkLen))
 				{
 					fwFile.Close();
 					MessageBox.Show("Firmware image file \"" + fname + "\" is not valid!", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
