@@ -16,10 +16,10 @@ namespace AvrIspFwUpdate
 
 		#region Variables
 
-		private const byte XmSOH = ((byte)1); /* start XMODEM packet */
-		private const byte XmEOT = ((byte)4); /* XMODEM end of transfer character */
-		private const byte XmACK = ((byte)6); /* XMODEM acknowledge character */
-		private const byte XmNACK = ((byte)21); /* XMODEM NACK character */
+		private const byte XmSOH = 1; /* start XMODEM packet */
+		private const byte XmEOT = 4; /* XMODEM end of transfer character */
+		private const byte XmACK = 6; /* XMODEM acknowledge character */
+		private const byte XmNACK = 21; /* XMODEM NACK character */
 
 		/// <summary>
 		/// Idle watches for the device, WaitingReceiver waits for 'C' before the first packet,
@@ -73,7 +73,7 @@ namespace AvrIspFwUpdate
 
 		private UInt16 crc_xmodem_update(UInt16 crc, byte data)
 		{
-			// CRC-16 with polynomial 0x1021, MSB first; the cast after each shift drops bit 16.
+			// CRC-16 with polynomial 0x1021, MSB first; the cast in each step drops bit 16.
 			crc = (UInt16)(crc ^ (data << 8));
 
 			for (int i = 0; i < 8; i++)
@@ -81,7 +81,7 @@ namespace AvrIspFwUpdate
 				if ((crc & 0x8000) == 0)
 					crc = (UInt16)(crc << 1);
 				else
-					crc = (UInt16)((UInt16)(crc << 1) ^ 0x1021);
+					crc = (UInt16)((crc << 1) ^ 0x1021);
 			}
 
 			return crc;
@@ -100,7 +100,7 @@ namespace AvrIspFwUpdate
 			data.CopyTo(buf, 3);
 
 			UInt16 crc = 0;
-			for (int i = 3; i < ((128+3)); i++)
+			for (int i = 3; i < 128 + 3; i++)
 			{
 				crc = crc_xmodem_update(crc, buf[i]);
 			}
