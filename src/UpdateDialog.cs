@@ -315,9 +315,7 @@ namespace AvrIspFwUpdate
 						if (CurrentChunk == null)
 						{
 							CState = XmStatus.Finished;
-							byte[] d = new byte[1];
-							d[0] = XmEOT;
-							serialPort.Write(d, 0, 1);
+							serialPort.Write(new byte[] { XmEOT }, 0, 1);
 						}
 						else
 						{
@@ -359,9 +357,7 @@ namespace AvrIspFwUpdate
 							// A NACK to EOT sends EOT again.
 							this.Invoke((EventHandler)delegate { timerTimeout.Stop(); timerTimeout.Start(); });
 
-							byte[] d = new byte[1];
-							d[0] = XmEOT;
-							serialPort.Write(d, 0, 1);
+							serialPort.Write(new byte[] { XmEOT }, 0, 1);
 						}
 
 						break;
